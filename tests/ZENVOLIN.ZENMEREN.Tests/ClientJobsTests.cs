@@ -58,6 +58,13 @@ public class ClientJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task TheReportListThrowsOnAFailingStatus()
+    {
+        // Not signed in: the server answers 401.
+        await Assert.ThrowsAsync<HttpRequestException>(() => new FormServiceClient().GetReportList());
+    }
+
+    [Fact]
     public async Task AWrongPasswordThrowsNamingTheUserAndStoresNothing()
     {
         var error = await Assert.ThrowsAsync<Exception>(() => new FormServiceClient().Authorize(User, "wrong"));
@@ -122,6 +129,17 @@ public class ClientJobsTests : IAsyncLifetime
             client.ProcessData(new FormProcessRequest { FormId = "unknown-form", ParamValues = [] }, Png(1, 1)));
 
         Assert.Contains("unknown-form", error.Message);
+    }
+
+    [Fact]
+    public async Task ProcessThrowsOnAFailingStatusOtherThan400()
+    {
+        App.RemoteSettings.FormApiUrl += "missing/";
+        var client = new FormServiceClient();
+        await client.Authorize(User, Password);
+
+        await Assert.ThrowsAsync<HttpRequestException>(() =>
+            client.ProcessData(new FormProcessRequest { FormId = Reports[0].Id, ParamValues = [] }, Png(1, 1)));
     }
 
     [Fact]

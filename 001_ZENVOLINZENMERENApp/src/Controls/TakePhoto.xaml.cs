@@ -25,10 +25,10 @@ namespace ZENVOLIN.ZENMEREN.App.Controls
 
         private void btnShot_Click(object sender, RoutedEventArgs e)
         {
-            var img = webCameraControl.GetCurrentImage();
+            using var img = webCameraControl.GetCurrentImage();
             var ms = new MemoryStream();
             img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-            Tag = ms.GetBuffer();
+            Tag = ms.ToArray();
 
             DialogResult = true;
             Close();

@@ -136,10 +136,10 @@ internal class FormServiceClient : IReportMetadataProvider
                     throw new Exception("Ошибка авторизации");
             }
 
-            // Only a 400 raises the server's body text as the error; other failures fall through
-            // to deserializing the response body.
+            // A 400 raises the server's body text as the error; other failures throw their status.
             if (response.StatusCode == HttpStatusCode.BadRequest)
                 throw new Exception(await response.Content.ReadAsStringAsync());
+            response.EnsureSuccessStatusCode();
         }
 
         return (await response.Content.ReadAsAsync<ResultForm>());
@@ -147,8 +147,6 @@ internal class FormServiceClient : IReportMetadataProvider
 
     public async Task<IEnumerable<ReportMetadata>> GetReportList()
     {
-        // The status code is not checked here, so an error response is deserialized as a report
-        // list.
-        return await (await _apiClient.GetAsync("FormProcess")).Content.ReadAsAsync<ReportMetadata[]>();
+        return await (await _apiClient.GetAsync("FormProcess")).EnsureSuccessStatusCode().Content.ReadAsAsync<ReportMetadata[]>();
     }
 }
