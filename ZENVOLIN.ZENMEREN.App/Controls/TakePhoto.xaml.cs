@@ -45,7 +45,7 @@ namespace ZENVOLIN.ZENMEREN.App.Controls
             webCameraControl.Height = webCameraControl.VideoSize.Height / d;
         }
 
-        private void SelcetCam(WebCameraId cam)
+        private void SelectCam(WebCameraId cam)
         {
 
             if (cam != null)
@@ -74,7 +74,7 @@ namespace ZENVOLIN.ZENMEREN.App.Controls
 
             cbCamera.ItemsSource = cams;
             cbCamera.SelectedItem = cam;
-            SelcetCam(cam);
+            SelectCam(cam);
         }
 
         private void DoOnSizeChanged(object sender, SizeChangedEventArgs e)
@@ -85,7 +85,7 @@ namespace ZENVOLIN.ZENMEREN.App.Controls
         private void cbCamera_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var cam = cbCamera.SelectedItem as WebCameraId;
-            SelcetCam(cam);
+            SelectCam(cam);
             App.Settings.SetValue("camera_path", cam == null ? "" : cam.DevicePath);
         }
     }

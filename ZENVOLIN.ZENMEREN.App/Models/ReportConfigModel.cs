@@ -26,11 +26,11 @@ internal class ReportConfigModel
 
 internal class ReportModel
 {
-    public ReportModel(ReportMetadata reprMetadata)
+    public ReportModel(ReportMetadata reportMetadata)
     {
-        Id = reprMetadata.Id;
-        Title = reprMetadata.Title;
-        Params = reprMetadata.Params.Select(x => new ReportParamModel(x)).ToList();
+        Id = reportMetadata.Id;
+        Title = reportMetadata.Title;
+        Params = reportMetadata.Params.Select(x => new ReportParamModel(x)).ToList();
     }
 
     public string Id { get; set; }
