@@ -40,7 +40,7 @@ internal class MainModel : DependencyObject
         Image = new ImageModel();
         ProcessCommand = new RelayCommand(_ => DoProcess(), _ => Image.Selected);
         LogoutCommand = new RelayCommand(_ => Logout(), _ => Authorized);
-        HelpCommand = new RelayCommand((object _) => ShowHelp(), _ => true);
+        HelpCommand = new RelayCommand(_ => ShowHelp(), _ => true);
         ReportConfig = new ReportConfigModel();
     }
 

@@ -142,7 +142,7 @@ internal class FormServiceClient : IReportMetadataProvider
             response.EnsureSuccessStatusCode();
         }
 
-        return (await response.Content.ReadAsAsync<ResultForm>());
+        return await response.Content.ReadAsAsync<ResultForm>();
     }
 
     public async Task<IEnumerable<ReportMetadata>> GetReportList()
